@@ -1,0 +1,8 @@
+namespace Fenleno.RestObjectTypeConnector.Configuration
+{
+	public enum ColumnDataSource
+	{
+		FromBody,
+		FromUrl
+	}
+}

@@ -1,0 +1,8 @@
+namespace Fenleno.RestObjectTypeConnector.Configuration.OAuth
+{
+	public enum GrantType
+	{
+		ClientCredentials,
+		Password
+	}
+}

@@ -1,0 +1,8 @@
+namespace Fenleno.RestObjectTypeConnector.Configuration.Variables
+{
+	public enum RelationshipDirection
+	{
+		Direct,
+		Indirect
+	}
+}
