@@ -9,10 +9,8 @@ using Newtonsoft.Json.Linq;
 using Serilog;
 using Serilog.Core;
 using Fenleno.RestDataProvider;
-using Fenleno.RestDataProvider.BasicAuth;
 using Fenleno.RestDataProvider.Exceptions;
 using Fenleno.RestObjectTypeConnector.Configuration;
-using Fenleno.RestObjectTypeConnector.OAuth2;
 
 // ReSharper disable once CheckNamespace
 
@@ -261,7 +259,7 @@ namespace Fenleno.RestObjectTypeConnector
 			var propeties = new Dictionary<int, object>();
 			foreach (var c in GetAvailableColumns() ?? new List<ColumnDefinition>())
 			{
-				if (c == null || !includeArrayProperties && c.Type == VarEnum.VT_ARRAY)
+				if (c == null || !includeArrayProperties && c.Type == ColumnType.TYPE_ARRAY)
 				{
 					continue;
 				}

@@ -1,3 +1,4 @@
+using MFilesAPI;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
@@ -41,6 +42,39 @@ namespace Fenleno.RestObjectTypeConnector
                 count++;
             }
             return count;
+        }
+        public static bool IsEmpty(this JToken token) =>
+                        token == null ||
+                        token.Type == JTokenType.Null ||
+                        token.Type == JTokenType.Undefined ||
+                        (token.Type == JTokenType.String && token.ToString() == string.Empty) ||
+                        ((token.Type == JTokenType.Array || token.Type == JTokenType.Object) && !token.HasValues);
+        public static bool TryGetValueFromNVS(this Vault vault, string key, out string value, string ns)
+        {
+            try
+            {
+                value = vault.NamedValueStorageOperations.GetNamedValues(vault, MFNamedValueType.MFConfigurationValue, ns)[key] as string;
+                return value != null;
+            }
+            catch (Exception)
+            {
+                value = null;
+                return false;
+            }
+        }
+        public static bool TrySetValueToNVS(this Vault vault, string key, string value, string ns)
+        {
+            try
+            {
+                var values = new NamedValues();
+                values[key] = value;
+                vault.NamedValueStorageOperations.SetNamedValues(vault, MFNamedValueType.MFConfigurationValue, ns, values);
+                return true;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
         }
     }
 }

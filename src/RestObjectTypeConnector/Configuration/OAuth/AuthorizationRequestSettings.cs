@@ -19,7 +19,7 @@ namespace Fenleno.RestObjectTypeConnector.Configuration.OAuth
         {
             return GrantType switch
             {
-                GrantType.Client => "client_credentials",
+                GrantType.ClientCredentials => "client_credentials",
                 GrantType.Password => "password",
                 _ => null,
             };

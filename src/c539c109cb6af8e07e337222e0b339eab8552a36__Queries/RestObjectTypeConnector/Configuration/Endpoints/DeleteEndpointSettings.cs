@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 using System.Collections.Generic;
 using Fenleno.RestDataProvider;
 using Fenleno.RestObjectTypeConnector.Configuration.Variables;
-using MFiles.VAF.Core;
 using MFiles.VAF.Configuration;
 using MFilesAPI;
 using System.Runtime.Serialization;

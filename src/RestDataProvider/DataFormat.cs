@@ -1,0 +1,9 @@
+namespace Fenleno.RestDataProvider
+{
+    public enum DataFormat
+    {
+        Json,
+        Xml,
+        Csv
+    }
+}

@@ -1,0 +1,121 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Security;
+using System.Text;
+using Fenleno.RestDataProvider;
+using Fenleno.RestDataProvider.Credentials;
+using Newtonsoft.Json.Linq;
+using Serilog.Core;
+
+namespace Fenleno.RestDataProviders
+{
+    /// <summary>
+    /// Reads and writes the items of a REST service over HTTP; the format of the bodies is left to the subclasses.
+    /// </summary>
+    public abstract class HttpDataProvider : DataProvider
+    {
+        protected HttpDataProvider(Logger logger, DataProviderEndpoints readEndpoints, DataProviderEndpoint insertEndpoint,
+            DataProviderEndpoint updateEndpoint, DataProviderEndpoint deleteEndpoint, ICredentials basicCredentials,
+            ApiKeyCredentials apiKeyCredentials, OAuth2Credentials oauth2Credentials, IEnumerable<string> trustedHosts,
+            bool urlRemoveTrailingSlash)
+        {
+            Log = logger;
+            ReadEndpoints = readEndpoints;
+            InsertEndpoint = insertEndpoint;
+            UpdateEndpoint = updateEndpoint;
+            DeleteEndpoint = deleteEndpoint;
+            UrlRemoveTrailingSlash = urlRemoveTrailingSlash;
+            Client = new HttpClient(new HttpClientHandler { Credentials = basicCredentials });
+        }
+
+        protected Logger Log { get; }
+
+        protected DataProviderEndpoint InsertEndpoint { get; }
+
+        protected DataProviderEndpoint UpdateEndpoint { get; }
+
+        protected DataProviderEndpoint DeleteEndpoint { get; }
+
+        protected bool UrlRemoveTrailingSlash { get; }
+
+        protected HttpClient Client { get; }
+
+        protected abstract string MediaType { get; }
+
+        /// <summary>
+        /// The items of a read response, selected by the endpoint's transformation when it is on.
+        /// </summary>
+        protected abstract IEnumerable<JObject> ParseItems(string content, DataProviderEndpoint endpoint);
+
+        public override bool TryGetAll(out IEnumerable<ResponseData> items)
+        {
+            var result = new List<ResponseData>();
+            items = result;
+            foreach (var url in ReadEndpoints?.Urls ?? Enumerable.Empty<string>())
+            {
+                if (!TryGetPage(Url(url), ReadEndpoints.UrlQueryParameters, new Dictionary<string, string>(), result, out _))
+                {
+                    return false;
+                }
+            }
+
+            return true;
+        }
+
+        public override string Insert(JObject item) => throw new NotSupportedException();
+
+        public override void Update(string id, JObject item) => throw new NotSupportedException();
+
+        public override void Delete(string id) => throw new NotSupportedException();
+
+        public override void Dispose() => Client.Dispose();
+
+        private bool TryGetPage(string url, IEnumerable<KeyValuePair<string, string>> query, Dictionary<string, string> urlVariables, List<ResponseData> result, out int count)
+        {
+            count = 0;
+            using (var response = Send(ReadEndpoints, url, ReadEndpoints.Body, query))
+            {
+                if (!response.IsSuccessStatusCode)
+                {
+                    Log?.Warning("Reading {Url} failed with HTTP status {StatusCode}.", url, (int)response.StatusCode);
+                    return false;
+                }
+
+                var items = ParseItems(Read(response), ReadEndpoints).Select(i => new ResponseData(i, urlVariables)).ToList();
+                result.AddRange(items);
+                count = items.Count;
+                return true;
+            }
+        }
+
+        private HttpResponseMessage Send(DataProviderEndpoint endpoint, string url, string body, IEnumerable<KeyValuePair<string, string>> query)
+        {
+            var request = new HttpRequestMessage(new HttpMethod(endpoint.HttpMethod ?? "GET"), WithQuery(url, query));
+            if (!string.IsNullOrEmpty(body))
+            {
+                request.Content = new StringContent(body, Encoding.UTF8, MediaType);
+            }
+
+            foreach (var header in endpoint.Headers)
+            {
+                request.Headers.TryAddWithoutValidation(header.Key, header.Value);
+            }
+
+            Log?.Debug("Sending {HttpMethod} {Url}.", request.Method, request.RequestUri);
+            return Client.Send(request);
+        }
+
+        private static string Read(HttpResponseMessage response) => response.Content.ReadAsStringAsync().GetAwaiter().GetResult();
+
+        private string Url(string url) => UrlRemoveTrailingSlash ? url?.TrimEnd('/') : url;
+
+        private static string WithQuery(string url, IEnumerable<KeyValuePair<string, string>> query)
+        {
+            var pairs = string.Join("&", query.Select(p => Uri.EscapeDataString(p.Key ?? "") + "=" + Uri.EscapeDataString(p.Value ?? "")));
+            return pairs.Length == 0 ? url : url + (url.Contains('?') ? "&" : "?") + pairs;
+        }
+    }
+}
