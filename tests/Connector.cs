@@ -43,13 +43,16 @@ namespace Fenleno.RestObjectTypeConnector.Tests
 
 		public DataSource DataSource { get; }
 
+		public const string Mapping = """[ { "SourceColumnName": "id", "MappingType": "ID" }, { "SourceColumnName": "name", "Insert": true, "Update": true } ]""";
+
 		/// <summary>
-		/// A configuration as the host reads it: the custom part is the base one with the given members put over it.
+		/// A configuration as the host reads it: the custom part is the base one with each group of members merged over it in turn.
 		/// </summary>
-		public static ExternalObjectTypeConfiguration<ConfigurationRoot> Configuration(string custom, string mapping = """[ { "SourceColumnName": "id", "MappingType": "ID" }, { "SourceColumnName": "name", "Insert": true, "Update": true } ]""")
+		public static ExternalObjectTypeConfiguration<ConfigurationRoot> Configuration(string mapping, params string[] members)
 		{
 			var root = JObject.Parse(BaseConfiguration);
-			root.Merge(JObject.Parse(custom), new JsonMergeSettings { MergeArrayHandling = MergeArrayHandling.Replace });
+			foreach (var part in members)
+				root.Merge(JObject.Parse("{" + part + "}"), new JsonMergeSettings { MergeArrayHandling = MergeArrayHandling.Replace });
 			var configuration = new JObject
 			{
 				["Enabled"] = true,
@@ -60,10 +63,7 @@ namespace Fenleno.RestObjectTypeConnector.Tests
 			return JsonConvert.DeserializeObject<ExternalObjectTypeConfiguration<ConfigurationRoot>>(configuration.ToString());
 		}
 
-		/// <summary>
-		/// Opens a connection with the given members of the custom configuration.
-		/// </summary>
-		public IExternalObjectTypeConnection Open(string members) => DataSource.OpenConnection(Configuration("{" + members + "}"), CancellationToken.None);
+		public IExternalObjectTypeConnection Open(params string[] members) => DataSource.OpenConnection(Configuration(Mapping, members), CancellationToken.None);
 
 		/// <summary>
 		/// The read endpoint member with the URL and the given settings members.

@@ -20,8 +20,8 @@ namespace Fenleno.RestObjectTypeConnector.Tests
 			var connection = new Connector().Open(Connector.Read(service.Url + "/items/", """
 				"DataTransformation": true, "DataTransformationExpression": "$.data[*]",
 				"QueryParameters": [ { "Name": "active", "Value": "true" } ], "Headers": [ { "Name": "X-Tenant", "Value": "t1" } ]
-				""") + """
-				, "ColumnDefinitions": [
+				"""), """
+				"ColumnDefinitions": [
 				    { "Name": "id", "Type": "string" }, { "Name": "name", "Type": "string" }, { "Name": "count", "Type": "int" },
 				    { "Name": "done", "Type": "bool" }, { "Name": "price", "Type": "double" }, { "Name": "due", "Type": "DateTime" },
 				    { "Name": "$.tags[*]", "Type": "array", "NameIsPath": true }, { "Name": "owner.phones.1", "Type": "string" } ]

@@ -65,11 +65,25 @@ namespace Fenleno.RestDataProviders
             return true;
         }
 
-        public override string Insert(JObject item) => throw new NotSupportedException();
+        /// <summary>
+        /// The item as a request body; the XML root node is the insert or the update one.
+        /// </summary>
+        protected abstract string Serialize(JObject item, bool insert);
 
-        public override void Update(string id, JObject item) => throw new NotSupportedException();
+        /// <summary>
+        /// The id that the transformation expression selects from an insert response.
+        /// </summary>
+        protected abstract string SelectId(string content, string expression);
 
-        public override void Delete(string id) => throw new NotSupportedException();
+        public override string Insert(JObject item)
+        {
+            var content = Write(InsertEndpoint, Url(InsertEndpoint.Url), Serialize(item, true));
+            return InsertEndpoint.Transformation ? SelectId(content, InsertEndpoint.TransformationExpression) : content.Trim();
+        }
+
+        public override void Update(string id, JObject item) => Write(UpdateEndpoint, Url(UpdateEndpoint.Url) + "/" + Uri.EscapeDataString(id), Serialize(item, false));
+
+        public override void Delete(string id) => Write(DeleteEndpoint, Url(DeleteEndpoint.Url) + "/" + Uri.EscapeDataString(id), null);
 
         public override void Dispose() => Client.Dispose();
 
@@ -88,6 +102,19 @@ namespace Fenleno.RestDataProviders
                 result.AddRange(items);
                 count = items.Count;
                 return true;
+            }
+        }
+
+        private string Write(DataProviderEndpoint endpoint, string url, string body)
+        {
+            using (var response = Send(endpoint, url, body, endpoint.UrlQueryParameters))
+            {
+                if (!response.IsSuccessStatusCode)
+                {
+                    throw new HttpRequestException($"{endpoint.HttpMethod} {url} failed with HTTP status {(int)response.StatusCode} {response.ReasonPhrase}.", null, response.StatusCode);
+                }
+
+                return Read(response);
             }
         }
 

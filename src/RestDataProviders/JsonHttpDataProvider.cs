@@ -4,6 +4,7 @@ using System.Net;
 using Fenleno.RestDataProvider;
 using Fenleno.RestDataProvider.Credentials;
 using MFilesAPI;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Serilog.Core;
 
@@ -30,5 +31,9 @@ namespace Fenleno.RestDataProviders
             var selected = endpoint.Transformation ? token.SelectTokens(endpoint.TransformationExpression) : new[] { token };
             return selected.SelectMany(t => t is JArray array ? array.Children() : Enumerable.Repeat(t, 1)).OfType<JObject>();
         }
+
+        protected override string Serialize(JObject item, bool insert) => item.ToString(Formatting.None);
+
+        protected override string SelectId(string content, string expression) => JToken.Parse(content).SelectToken(expression)?.ToString();
     }
 }

@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Xml.Linq;
@@ -35,6 +37,17 @@ namespace Fenleno.RestDataProviders
             var document = XDocument.Parse(content);
             var elements = endpoint.Transformation ? document.XPathSelectElements(endpoint.TransformationExpression) : document.Root.Elements();
             return elements.Select(e => JToken.Parse(JsonConvert.SerializeXNode(e, Formatting.None, true)) as JObject ?? new JObject());
+        }
+
+        protected override string Serialize(JObject item, bool insert) =>
+            JsonConvert.DeserializeXNode(item.ToString(), insert ? XmlSettings.InsertRootNode : XmlSettings.UpdateRootNode).ToString(SaveOptions.DisableFormatting);
+
+        protected override string SelectId(string content, string expression)
+        {
+            var result = XDocument.Parse(content).XPathEvaluate(expression);
+            return result is IEnumerable<object> nodes
+                ? nodes.Select(n => n is XAttribute attribute ? attribute.Value : (n as XElement)?.Value ?? n.ToString()).FirstOrDefault()
+                : Convert.ToString(result, CultureInfo.InvariantCulture);
         }
     }
 }
