@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -56,9 +57,39 @@ namespace Fenleno.RestDataProviders
             items = result;
             foreach (var url in ReadEndpoints?.Urls ?? Enumerable.Empty<string>())
             {
-                if (!TryGetPage(Url(url), ReadEndpoints.UrlQueryParameters, new Dictionary<string, string>(), result, out _))
+                var combinations = ReadEndpoints.UrlVariables.Any() ? ReadEndpoints.UrlVariables : new[] { new Dictionary<string, string>() };
+                foreach (var variables in combinations)
                 {
-                    return false;
+                    var resolvedUrl = variables.OrderByDescending(v => v.Key.Length).Aggregate(url, (u, v) => u.Replace("@" + v.Key, v.Value));
+                    if (!TryGetPages(Url(resolvedUrl), variables, result))
+                    {
+                        return false;
+                    }
+                }
+            }
+
+            return true;
+        }
+
+        /// <summary>
+        /// Requests the pages in turn from the first page number until a page gives no items or the max page is passed.
+        /// On an error status the pagination stops there when ContinueOnError ('Stop pagination on HTTP error') is set, else that page is skipped.
+        /// </summary>
+        private bool TryGetPages(string url, Dictionary<string, string> urlVariables, List<ResponseData> result)
+        {
+            var pagination = ReadEndpoints.Pagination;
+            if (pagination == null)
+            {
+                return TryGetPage(url, ReadEndpoints.UrlQueryParameters, urlVariables, result, out _);
+            }
+
+            for (var page = int.Parse(pagination.Value.Value); page <= ReadEndpoints.MaxPaginationValue; page++)
+            {
+                var pageNumber = page.ToString(CultureInfo.InvariantCulture);
+                var query = ReadEndpoints.UrlQueryParameters.Select(p => p.Key == pagination.Value.Key ? new KeyValuePair<string, string>(p.Key, pageNumber) : p);
+                if (TryGetPage(url, query, urlVariables, result, out var count) ? count == 0 : ReadEndpoints.ContinueOnError)
+                {
+                    break;
                 }
             }
 

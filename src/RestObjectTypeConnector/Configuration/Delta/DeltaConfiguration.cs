@@ -36,7 +36,7 @@ namespace Fenleno.RestObjectTypeConnector.Configuration.Delta
 			if (MinRange != null && MinRange.GetDeltaQueryParam(dateTimeMin, out KeyValuePair<string, string> queryParam))
 				queryParams.Add(queryParam);
 
-			if (MaxRange != null && MaxRange.GetDeltaQueryParam(dateTimeMax, out KeyValuePair<string, string> queryToParam))
+			if (MaxRange != null && MaxRange.IsSet && MaxRange.GetDeltaQueryParam(dateTimeMax, out KeyValuePair<string, string> queryToParam))
 				queryParams.Add(queryToParam);
 
 			dataProvider.ReadEndpoints.UrlQueryParameters = queryParams;
@@ -52,7 +52,7 @@ namespace Fenleno.RestObjectTypeConnector.Configuration.Delta
 			if (MinRange != null && MinRange.GetDeltaHeader(dateTimeMin, out KeyValuePair<string, string> header))
 				headerParams.Add(header);
 
-			if (MaxRange != null && MaxRange.GetDeltaHeader(dateTimeMax, out KeyValuePair<string, string> headerTo))
+			if (MaxRange != null && MaxRange.IsSet && MaxRange.GetDeltaHeader(dateTimeMax, out KeyValuePair<string, string> headerTo))
 				headerParams.Add(headerTo);
 
 			dataProvider.ReadEndpoints.Headers = headerParams;
@@ -118,7 +118,7 @@ namespace Fenleno.RestObjectTypeConnector.Configuration.Delta
 		{
 			keyValue = new KeyValuePair<string, string>();
 
-			if (DataType != HttpDataLocation.Query && !dateTime.HasValue)
+			if (DataType != HttpDataLocation.Query || !dateTime.HasValue)
 				return false;
 
 			string dateTimeStr = dateTime?.ToLocalTime().ToString(DateTimeFormat, CultureInfo.InvariantCulture);
@@ -131,7 +131,7 @@ namespace Fenleno.RestObjectTypeConnector.Configuration.Delta
 		{
 			keyValue = new KeyValuePair<string, string>();
 
-			if (DataType == HttpDataLocation.Header && !dateTime.HasValue)
+			if (DataType != HttpDataLocation.Header || !dateTime.HasValue)
 				return false;
 
 			string dateTimeStr = dateTime?.ToLocalTime().ToString(DateTimeFormat, CultureInfo.InvariantCulture);

@@ -1,0 +1,90 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using MFilesAPI;
+using Xunit;
+
+namespace Fenleno.RestObjectTypeConnector.Tests
+{
+	public class ReadOptionTests
+	{
+		[Theory]
+		[InlineData(500, 0, true, "1 2 3 4", "1 2 3")]
+		[InlineData(2, 0, true, "1 2", "1 2")]
+		[InlineData(500, 2, true, "1 2", "1")]
+		[InlineData(500, 2, false, "1 2 3 4", "1 3")]
+		public void PaginationRequestsPagesInTurn(int maxPage, int failingPage, bool stopOnError, string requestedPages, string readIds)
+		{
+			using var service = new TestService((request, response) =>
+			{
+				var page = int.Parse(request.Query["page"]);
+				response.StatusCode = page == failingPage ? 500 : 200;
+				return page <= 3 ? $$"""[ { "id": "{{page}}" } ]""" : "[]";
+			});
+			var connection = new Connector().Open(Connector.Read(service.Url + "/items", $$"""
+				"QueryParameters": [ { "Name": "page", "Value": "1", "IsPagination": true, "PaginationContinueOnError": {{stopOnError.ToString().ToLower()}},
+				  "PaginationMaxValue": {{maxPage}} }, { "Name": "size", "Value": "1" } ]
+				"""));
+
+			var items = connection.GetItems().ToList();
+
+			Assert.Equal(readIds, string.Join(" ", items.Select(i => i.Values[0])));
+			Assert.Equal(requestedPages, string.Join(" ", service.Requests.Select(r => r.Query["page"])));
+			Assert.All(service.Requests, r => Assert.Equal("1", r.Query["size"]));
+		}
+
+		[Fact]
+		public void UrlVariablesComeFromVaultObjectsAndTheirLookups()
+		{
+			var vault = new Vault
+			{
+				Guid = Guid.NewGuid().ToString("B"),
+				Objects = new List<ObjectVersion>
+				{
+					new ObjectVersion { ObjectType = 101, ID = 1, DisplayID = "C1" },
+					new ObjectVersion { ObjectType = 101, ID = 2, DisplayID = "C2" },
+					new ObjectVersion { ObjectType = 102, ID = 1, DisplayID = "P1", Lookups = { [1001] = new List<ObjID> { new ObjID { Type = 101, ID = 1 } } } },
+					new ObjectVersion { ObjectType = 102, ID = 2, DisplayID = "P2", Lookups = { [1001] = new List<ObjID> { new ObjID { Type = 101, ID = 2 } } } },
+					new ObjectVersion { ObjectType = 102, ID = 3, DisplayID = "P3", Deleted = true }
+				}
+			};
+			using var service = new TestService((request, response) => """[ { "id": "1" } ]""");
+			var connection = new Connector(vault).Open(Connector.Read(service.Url + "/customers/@customer/projects/@project/tasks", """
+				"ChildrenSupport": true, "UrlVariables": [ { "VariableName": "customer", "ObjectType": { "ID": 101 } },
+				  { "VariableName": "project", "ObjectType": { "ID": 102 }, "ParentRelationshipProperty": { "ID": 1001 } } ]
+				"""), """
+				"ColumnDefinitions": [ { "Name": "id", "Type": "string" }, { "Name": "project", "Type": "string", "FromSource": "FromUrl" } ]
+				""");
+
+			var items = connection.GetItems().ToList();
+
+			Assert.Equal(new[] { "/customers/C1/projects/P1/tasks", "/customers/C2/projects/P2/tasks" }, service.Requests.Select(r => r.Path));
+			Assert.Equal(new[] { "P1", "P2" }, items.Select(i => i.Values[1]));
+		}
+
+		[Theory]
+		[InlineData("Query", false, "since", "")]
+		[InlineData("Header", true, "", "X-Since X-Until")]
+		public void DeltaRangeGoesToItsLocation(string location, bool endIsSet, string queryNames, string headerNames)
+		{
+			using var service = new TestService((request, response) => "[]");
+			var names = location == "Query" ? new[] { "since", "until" } : new[] { "X-Since", "X-Until" };
+			var connection = new Connector().Open(Connector.Read(service.Url + "/items", $$"""
+				"DeltaEnabled": true, "DeltaRefresh": {
+				  "MinRange": { "HttpDataType": "{{location}}", "KeyName": "{{names[0]}}" },
+				  "MaxRange": { "IsSet": {{endIsSet.ToString().ToLower()}}, "HttpDataType": "{{location}}", "KeyName": "{{names[1]}}" } }
+				"""));
+			var since = new DateTime(2024, 1, 2, 3, 4, 5, DateTimeKind.Utc);
+
+			connection.SetTimestampRangeToRetrieve(true, since, true, since.AddDays(1));
+			connection.GetItems().ToList();
+
+			var request = Assert.Single(service.Requests);
+			Assert.True(connection.IsPartialResultSet());
+			Assert.Equal(queryNames, string.Join(" ", request.Query.AllKeys));
+			Assert.Equal(headerNames, string.Join(" ", request.Headers.AllKeys.Where(k => k.StartsWith("X-"))));
+			Assert.Equal(since.ToLocalTime().ToString("yyyy-MM-dd'T'HH:mm:ss", CultureInfo.InvariantCulture), request.Query["since"] ?? request.Headers["X-Since"]);
+		}
+	}
+}
