@@ -28,8 +28,16 @@ namespace Fenleno.RestDataProviders
             InsertEndpoint = insertEndpoint;
             UpdateEndpoint = updateEndpoint;
             DeleteEndpoint = deleteEndpoint;
+            ApiKeyCredentials = apiKeyCredentials;
+            OAuth2Credentials = oauth2Credentials;
             UrlRemoveTrailingSlash = urlRemoveTrailingSlash;
-            Client = new HttpClient(new HttpClientHandler { Credentials = basicCredentials });
+            var hosts = trustedHosts?.ToList() ?? new List<string>();
+            Client = new HttpClient(new HttpClientHandler
+            {
+                Credentials = basicCredentials,
+                ServerCertificateCustomValidationCallback = (request, certificate, chain, errors) =>
+                    errors == SslPolicyErrors.None || hosts.Contains(request.RequestUri.Host, StringComparer.OrdinalIgnoreCase)
+            });
         }
 
         protected Logger Log { get; }
@@ -39,6 +47,10 @@ namespace Fenleno.RestDataProviders
         protected DataProviderEndpoint UpdateEndpoint { get; }
 
         protected DataProviderEndpoint DeleteEndpoint { get; }
+
+        protected ApiKeyCredentials ApiKeyCredentials { get; }
+
+        protected OAuth2Credentials OAuth2Credentials { get; }
 
         protected bool UrlRemoveTrailingSlash { get; }
 
@@ -157,7 +169,18 @@ namespace Fenleno.RestDataProviders
                 request.Content = new StringContent(body, Encoding.UTF8, MediaType);
             }
 
-            foreach (var header in endpoint.Headers)
+            var headers = endpoint.Headers.ToList();
+            if (ApiKeyCredentials != null)
+            {
+                headers.Add(new KeyValuePair<string, string>(ApiKeyCredentials.HeaderName, ApiKeyCredentials.HeaderValue));
+            }
+
+            if (OAuth2Credentials != null)
+            {
+                headers.Add(OAuth2Credentials.GetAuthorizationHeader(Client));
+            }
+
+            foreach (var header in headers)
             {
                 request.Headers.TryAddWithoutValidation(header.Key, header.Value);
             }
