@@ -63,6 +63,16 @@ namespace Fenleno.RestDataProviders
         /// </summary>
         protected abstract IEnumerable<JObject> ParseItems(string content, DataProviderEndpoint endpoint);
 
+        /// <summary>
+        /// The item as a request body; the XML root node is the insert or the update one.
+        /// </summary>
+        protected abstract string Serialize(JObject item, bool insert);
+
+        /// <summary>
+        /// The id that the transformation expression selects from an insert response.
+        /// </summary>
+        protected abstract string SelectId(string content, string expression);
+
         public override bool TryGetAll(out IEnumerable<ResponseData> items)
         {
             var result = new List<ResponseData>();
@@ -107,16 +117,6 @@ namespace Fenleno.RestDataProviders
 
             return true;
         }
-
-        /// <summary>
-        /// The item as a request body; the XML root node is the insert or the update one.
-        /// </summary>
-        protected abstract string Serialize(JObject item, bool insert);
-
-        /// <summary>
-        /// The id that the transformation expression selects from an insert response.
-        /// </summary>
-        protected abstract string SelectId(string content, string expression);
 
         public override string Insert(JObject item)
         {
