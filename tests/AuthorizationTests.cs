@@ -59,18 +59,28 @@ namespace Fenleno.RestObjectTypeConnector.Tests
 		[Fact]
 		public void OAuth2TokenIsReusedUntilItExpiresThenRefreshed()
 		{
-			using var service = new TestService((request, response) => request.Path != "/token" ? "[]"
-				: HttpUtility.ParseQueryString(request.Body)["grant_type"] == "refresh_token"
-					? """{ "access_token": "t2", "expires_in": 3600 }"""
-					: """{ "access_token": "t1", "expires_in": 0, "refresh_token": "r1" }""");
+			var grants = 0;
+			using var service = new TestService((request, response) =>
+			{
+				if (request.Path != "/token")
+					return "[]";
+				var refreshToken = HttpUtility.ParseQueryString(request.Body)["refresh_token"];
+				if (refreshToken == null)
+					return $$"""{ "access_token": "t1", "expires_in": 0, "refresh_token": "r{{++grants}}" }""";
+				response.StatusCode = refreshToken == "r1" ? 400 : 200;
+				return """{ "access_token": "t2", "expires_in": 3600 }""";
+			});
 			var connection = new Connector().Open(Connector.Read(service.Url + "/items"), OAuth2(service.Url, "ClientCredentials", "RequestBody"));
 
-			for (var i = 0; i < 3; i++)
+			for (var i = 0; i < 4; i++)
 				connection.GetItems().ToList();
 
-			Assert.Equal(new[] { "/token", "/items", "/token", "/items", "/items" }, service.Requests.Select(r => r.Path));
-			Assert.Equal("grant_type=refresh_token&refresh_token=r1&client_id=app&client_secret=s3", service.Requests[2].Body);
-			Assert.Equal(new[] { "Bearer t1", "Bearer t2", "Bearer t2" },
+			var tokenRequests = service.Requests.Where(r => r.Path == "/token").Select(r => r.Body).ToList();
+			Assert.Equal(8, service.Requests.Count);
+			Assert.Equal(new[] { "client_credentials", "refresh_token", "client_credentials", "refresh_token" },
+				tokenRequests.Select(b => HttpUtility.ParseQueryString(b)["grant_type"]));
+			Assert.Equal("grant_type=refresh_token&refresh_token=r2&client_id=app&client_secret=s3", tokenRequests[3]);
+			Assert.Equal(new[] { "Bearer t1", "Bearer t1", "Bearer t2", "Bearer t2" },
 				service.Requests.Where(r => r.Path == "/items").Select(r => r.Headers["Authorization"]));
 		}
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using Fenleno.RestDataProvider.Exceptions;
 using MFilesAPI;
 using Xunit;
 
@@ -12,9 +13,10 @@ namespace Fenleno.RestObjectTypeConnector.Tests
 		[Theory]
 		[InlineData(500, 0, true, "1 2 3 4", "1 2 3")]
 		[InlineData(2, 0, true, "1 2", "1 2")]
-		[InlineData(500, 2, true, "1 2", "1")]
+		[InlineData(null, 2, null, "1 2", "1")]
 		[InlineData(500, 2, false, "1 2 3 4", "1 3")]
-		public void PaginationRequestsPagesInTurn(int maxPage, int failingPage, bool stopOnError, string requestedPages, string readIds)
+		[InlineData(500, 1, false, "1", null)]
+		public void PaginationRequestsPagesInTurn(int? maxPage, int failingPage, bool? stopOnError, string requestedPages, string readIds)
 		{
 			using var service = new TestService((request, response) =>
 			{
@@ -23,13 +25,16 @@ namespace Fenleno.RestObjectTypeConnector.Tests
 				return page <= 3 ? $$"""[ { "id": "{{page}}" } ]""" : "[]";
 			});
 			var connection = new Connector().Open(Connector.Read(service.Url + "/items", $$"""
-				"QueryParameters": [ { "Name": "page", "Value": "1", "IsPagination": true, "PaginationContinueOnError": {{stopOnError.ToString().ToLower()}},
-				  "PaginationMaxValue": {{maxPage}} }, { "Name": "size", "Value": "1" } ]
+				"QueryParameters": [ { "Name": "page", "Value": "1", "IsPagination": true
+				  {{(stopOnError == null ? "" : $", \"PaginationContinueOnError\": {stopOnError.ToString().ToLower()}")}}
+				  {{(maxPage == null ? "" : $", \"PaginationMaxValue\": {maxPage}")}} }, { "Name": "size", "Value": "1" } ]
 				"""));
+			string Read() => string.Join(" ", connection.GetItems().Select(i => i.Values[0]));
 
-			var items = connection.GetItems().ToList();
-
-			Assert.Equal(readIds, string.Join(" ", items.Select(i => i.Values[0])));
+			if (readIds == null)
+				Assert.Throws<FetchingResourcesException>(Read);
+			else
+				Assert.Equal(readIds, Read());
 			Assert.Equal(requestedPages, string.Join(" ", service.Requests.Select(r => r.Query["page"])));
 			Assert.All(service.Requests, r => Assert.Equal("1", r.Query["size"]));
 		}
@@ -43,7 +48,7 @@ namespace Fenleno.RestObjectTypeConnector.Tests
 				Objects = new List<ObjectVersion>
 				{
 					new ObjectVersion { ObjectType = 101, ID = 1, DisplayID = "C1" },
-					new ObjectVersion { ObjectType = 101, ID = 2, DisplayID = "C2" },
+					new ObjectVersion { ObjectType = 101, ID = 2, DisplayID = "C/2 x" },
 					new ObjectVersion { ObjectType = 102, ID = 1, DisplayID = "P1", Lookups = { [1001] = new List<ObjID> { new ObjID { Type = 101, ID = 1 } } } },
 					new ObjectVersion { ObjectType = 102, ID = 2, DisplayID = "P2", Lookups = { [1001] = new List<ObjID> { new ObjID { Type = 101, ID = 2 } } } },
 					new ObjectVersion { ObjectType = 102, ID = 3, DisplayID = "P3", Deleted = true }
@@ -59,7 +64,7 @@ namespace Fenleno.RestObjectTypeConnector.Tests
 
 			var items = connection.GetItems().ToList();
 
-			Assert.Equal(new[] { "/customers/C1/projects/P1/tasks", "/customers/C2/projects/P2/tasks" }, service.Requests.Select(r => r.Path));
+			Assert.Equal(new[] { "/customers/C1/projects/P1/tasks", "/customers/C%2F2%20x/projects/P2/tasks" }, service.Requests.Select(r => r.Path));
 			Assert.Equal(new[] { "P1", "P2" }, items.Select(i => i.Values[1]));
 		}
 

@@ -44,13 +44,18 @@ namespace Fenleno.RestObjectTypeConnector.Tests
 		public void UpdateAndDeleteGoToTheUrlWithTheId()
 		{
 			using var service = new TestService((request, response) => "");
-			var connection = new Connector().Open(Endpoints(service.Url + "/items"));
+			var connection = new Connector().Open(Endpoints(service.Url + "/items"), $$"""
+				"AdvancedSettings": { "UrlRemoveTrailingSlash": false },
+				"UpdateEndpoint": { "Settings": { "Url": "{{service.Url}}/items/", "Headers": [ { "Name": "Content-Type", "Value": "application/merge-patch+json" } ] } },
+				"DeleteEndpoint": { "Settings": { "Url": "{{service.Url}}/items/" } }
+				""");
 
 			connection.UpdateItem("7", Values(connection, "7", "Delta", "not mapped"), new List<ColumnValue>());
 			connection.DeleteItem(new ColumnValue { Value = "7" });
 
 			Assert.Equal(new[] { "PUT /items/7 {\"name\":\"Delta\"}", "DELETE /items/7 " },
 				service.Requests.Select(r => $"{r.Method} {r.Path} {r.Body}"));
+			Assert.Equal("application/merge-patch+json", service.Requests[0].Headers["Content-Type"]);
 		}
 
 		[Fact]

@@ -82,7 +82,7 @@ namespace Fenleno.RestDataProviders
                 var combinations = ReadEndpoints.UrlVariables.Any() ? ReadEndpoints.UrlVariables : new[] { new Dictionary<string, string>() };
                 foreach (var variables in combinations)
                 {
-                    var resolvedUrl = variables.OrderByDescending(v => v.Key.Length).Aggregate(url, (u, v) => u.Replace("@" + v.Key, v.Value));
+                    var resolvedUrl = variables.OrderByDescending(v => v.Key.Length).Aggregate(url, (u, v) => u.Replace("@" + v.Key, Uri.EscapeDataString(v.Value)));
                     if (!TryGetPages(Url(resolvedUrl), variables, result))
                     {
                         return false;
@@ -95,7 +95,8 @@ namespace Fenleno.RestDataProviders
 
         /// <summary>
         /// Requests the pages in turn from the first page number until a page gives no items or the max page is passed.
-        /// On an error status the pagination stops there when ContinueOnError ('Stop pagination on HTTP error') is set, else that page is skipped.
+        /// An error status on the first page fails the read; on a later page the pagination stops there when ContinueOnError
+        /// ('Stop pagination on HTTP error') is set, else that page is skipped.
         /// </summary>
         private bool TryGetPages(string url, Dictionary<string, string> urlVariables, List<ResponseData> result)
         {
@@ -105,11 +106,18 @@ namespace Fenleno.RestDataProviders
                 return TryGetPage(url, ReadEndpoints.UrlQueryParameters, urlVariables, result, out _);
             }
 
-            for (var page = int.Parse(pagination.Value.Value); page <= ReadEndpoints.MaxPaginationValue; page++)
+            var firstPage = int.Parse(pagination.Value.Value);
+            for (var page = firstPage; page <= ReadEndpoints.MaxPaginationValue; page++)
             {
                 var pageNumber = page.ToString(CultureInfo.InvariantCulture);
                 var query = ReadEndpoints.UrlQueryParameters.Select(p => p.Key == pagination.Value.Key ? new KeyValuePair<string, string>(p.Key, pageNumber) : p);
-                if (TryGetPage(url, query, urlVariables, result, out var count) ? count == 0 : ReadEndpoints.ContinueOnError)
+                var read = TryGetPage(url, query, urlVariables, result, out var count);
+                if (!read && page == firstPage)
+                {
+                    return false;
+                }
+
+                if (read ? count == 0 : ReadEndpoints.ContinueOnError)
                 {
                     break;
                 }
@@ -124,9 +132,9 @@ namespace Fenleno.RestDataProviders
             return InsertEndpoint.Transformation ? SelectId(content, InsertEndpoint.TransformationExpression) : content.Trim();
         }
 
-        public override void Update(string id, JObject item) => Write(UpdateEndpoint, Url(UpdateEndpoint.Url) + "/" + Uri.EscapeDataString(id), Serialize(item, false));
+        public override void Update(string id, JObject item) => Write(UpdateEndpoint, UpdateEndpoint.Url.TrimEnd('/') + "/" + Uri.EscapeDataString(id), Serialize(item, false));
 
-        public override void Delete(string id) => Write(DeleteEndpoint, Url(DeleteEndpoint.Url) + "/" + Uri.EscapeDataString(id), null);
+        public override void Delete(string id) => Write(DeleteEndpoint, DeleteEndpoint.Url.TrimEnd('/') + "/" + Uri.EscapeDataString(id), null);
 
         public override void Dispose() => Client.Dispose();
 
@@ -182,7 +190,11 @@ namespace Fenleno.RestDataProviders
 
             foreach (var header in headers)
             {
-                request.Headers.TryAddWithoutValidation(header.Key, header.Value);
+                if (!request.Headers.TryAddWithoutValidation(header.Key, header.Value) && request.Content != null)
+                {
+                    request.Content.Headers.Remove(header.Key);
+                    request.Content.Headers.TryAddWithoutValidation(header.Key, header.Value);
+                }
             }
 
             Log?.Debug("Sending {HttpMethod} {Url}.", request.Method, request.RequestUri);

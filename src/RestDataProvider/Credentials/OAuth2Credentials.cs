@@ -33,7 +33,7 @@ namespace Fenleno.RestDataProvider.Credentials
 
         /// <summary>
         /// The header that carries the access token. The token is reused until it expires, then renewed
-        /// with the refresh token when refresh tokens are used and one came, else requested anew.
+        /// with the refresh token when refresh tokens are used and one came, else requested anew; a refused refresh token is dropped.
         /// </summary>
         public KeyValuePair<string, string> GetAuthorizationHeader(HttpClient client)
         {
@@ -85,6 +85,13 @@ namespace Fenleno.RestDataProvider.Credentials
             request.Content = new FormUrlEncodedContent(fields);
             using (var response = client.Send(request))
             {
+                if (!response.IsSuccessStatusCode && refresh)
+                {
+                    refreshToken = null;
+                    RequestToken(client);
+                    return;
+                }
+
                 if (!response.IsSuccessStatusCode)
                 {
                     throw new FetchingResourcesException($"Access token request to {Settings.AuthorizationUrl} failed with HTTP status {(int)response.StatusCode} {response.ReasonPhrase}.");

@@ -20,7 +20,7 @@ namespace Fenleno.RestObjectTypeConnector.Configuration
             IsRequired = false, 
             DefaultValue = true, 
             HideWhen = ".parent._children{.key == 'IsPagination' && .value == false }")]
-        public bool ContinueOnError { get; set; }
+        public bool ContinueOnError { get; set; } = true;
 
         [DataMember(Order = 5, Name = "PaginationMaxValue")]
         [Security(ChangeBy = SecurityAttribute.UserLevel.ExternalRepositoryAdministrator)]
@@ -30,6 +30,6 @@ namespace Fenleno.RestObjectTypeConnector.Configuration
             IsRequired = false, 
             DefaultValue = 500, 
             HideWhen = ".parent._children{.key == 'IsPagination' && .value == false }")]
-        public int MaxPaginationValue { get; set; }
+        public int MaxPaginationValue { get; set; } = 500;
     }
 }
