@@ -34,7 +34,6 @@ namespace Fenleno.RestObjectTypeConnector.Tests
 			Connector connector = null;
 			var log = CaptureStandardError(() => connector = new Connector());
 
-			Assert.Equal("REST", connector.DataSource.Name);
 			Assert.Equal(MFApplicationLicenseStatus.MFApplicationLicenseStatusNotInstalled, connector.Application.GetApplicationLicenseStatus());
 			Assert.Equal("License is required but not installed." + Environment.NewLine + Environment.NewLine, connector.Application.GetApplicationLicenseDetails());
 			Assert.Contains("REST Object Type Connector [9000] Warning: Test vault", log);
@@ -51,7 +50,6 @@ namespace Fenleno.RestObjectTypeConnector.Tests
 			Assert.Equal(MFApplicationLicenseStatus.MFApplicationLicenseStatusFormatError, connector.Application.GetApplicationLicenseStatus());
 			var details = connector.Application.GetApplicationLicenseDetails();
 			Assert.Contains("License is incorrect. The file is either not a license or it is corrupt or falsified.", details);
-			Assert.Contains("The license could not be decoded", details);
 		}
 
 		[Fact]

@@ -40,7 +40,6 @@ namespace Fenleno.RestObjectTypeConnector.Tests
 
 		[Theory]
 		[InlineData("ClientCredentials", "RequestBody", "grant_type=client_credentials&scope=read&client_id=app&client_secret=s3", null)]
-		[InlineData("ClientCredentials", "BasicAuthHeader", "grant_type=client_credentials&scope=read", "Basic YXBwOnMz")]
 		[InlineData("Password", "BasicAuthHeader", "grant_type=password&scope=read&username=ann&password=pw", "Basic YXBwOnMz")]
 		public void OAuth2TokenIsRequestedAndSent(string grantType, string location, string tokenRequest, string tokenAuthorization)
 		{

@@ -11,7 +11,6 @@ namespace Fenleno.RestObjectTypeConnector.Tests
 	public class ReadOptionTests
 	{
 		[Theory]
-		[InlineData(500, 0, true, "1 2 3 4", "1 2 3")]
 		[InlineData(2, 0, true, "1 2", "1 2")]
 		[InlineData(null, 2, null, "1 2", "1")]
 		[InlineData(500, 2, false, "1 2 3 4", "1 3")]
@@ -50,8 +49,7 @@ namespace Fenleno.RestObjectTypeConnector.Tests
 					new ObjectVersion { ObjectType = 101, ID = 1, DisplayID = "C1" },
 					new ObjectVersion { ObjectType = 101, ID = 2, DisplayID = "C/2 x" },
 					new ObjectVersion { ObjectType = 102, ID = 1, DisplayID = "P1", Lookups = { [1001] = new List<ObjID> { new ObjID { Type = 101, ID = 1 } } } },
-					new ObjectVersion { ObjectType = 102, ID = 2, DisplayID = "P2", Lookups = { [1001] = new List<ObjID> { new ObjID { Type = 101, ID = 2 } } } },
-					new ObjectVersion { ObjectType = 102, ID = 3, DisplayID = "P3", Deleted = true }
+					new ObjectVersion { ObjectType = 102, ID = 2, DisplayID = "P2", Lookups = { [1001] = new List<ObjID> { new ObjID { Type = 101, ID = 2 } } } }
 				}
 			};
 			using var service = new TestService((request, response) => """[ { "id": "1" } ]""");

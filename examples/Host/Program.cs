@@ -53,6 +53,11 @@ dataSource.ConfigurationChanged(operationContext, "1", configuration);
 
 var connection = dataSource.OpenConnection(configuration, CancellationToken.None);
 var columns = connection.GetAvailableColumns();
+if (command.FirstOrDefault() switch { "insert" => !connection.CanInsert(), "update" => !connection.CanUpdate(), "delete" => !connection.CanDelete(), _ => false })
+{
+	Console.WriteLine($"The configuration does not allow {command[0]}.");
+	return 1;
+}
 switch (command.FirstOrDefault())
 {
 	case "read":

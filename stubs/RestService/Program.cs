@@ -1,6 +1,6 @@
 // Stand-in for the REST service that the connector is pointed at: in-memory collections seeded from a JSON data file,
 // where a collection is any path ("/projects", "/projects/1/tasks"). Lists are paged by page and pageSize and given as
-// XML when format=xml is asked; items are read, created, updated and deleted by id, with JSON or XML bodies. Optional
+// XML when format=xml is asked; items are created, updated and deleted by id, with JSON or XML bodies. Optional
 // API key, Basic credentials, or OAuth2 tokens from POST /token guard the collections.
 //
 // Usage: RestService PORT DATA_FILE [--api-key NAME=VALUE] [--basic USER:PASSWORD] [--oauth CLIENT:SECRET] [--token-lifetime SECONDS]
@@ -90,8 +90,6 @@ while (true)
 		var item = collections.TryGetValue(parent, out var siblings) ? siblings.FirstOrDefault(i => (string)i["id"] == id) : null;
 		switch (request.HttpMethod)
 		{
-			case "GET" when item != null:
-				return (200, item);
 			case "GET":
 				var list = collections.TryGetValue(path, out var all) ? all : new List<JObject>();
 				var size = int.Parse(request.QueryString["pageSize"] ?? "10");
