@@ -85,15 +85,15 @@ namespace Fenleno.RestDataProvider.Credentials
             request.Content = new FormUrlEncodedContent(fields);
             using (var response = client.Send(request))
             {
-                if (!response.IsSuccessStatusCode && refresh)
-                {
-                    refreshToken = null;
-                    RequestToken(client);
-                    return;
-                }
-
                 if (!response.IsSuccessStatusCode)
                 {
+                    if (refresh)
+                    {
+                        refreshToken = null;
+                        RequestToken(client);
+                        return;
+                    }
+
                     throw new FetchingResourcesException($"Access token request to {Settings.AuthorizationUrl} failed with HTTP status {(int)response.StatusCode} {response.ReasonPhrase}.");
                 }
 
