@@ -28,6 +28,15 @@ namespace MFiles.VAF.Common
 				.ToList();
 		}
 
+		/// <summary>The objects whose given lookup property refers to this object.</summary>
+		public List<ObjVerEx> GetIndirectReferences(int propertyDef, bool includeDeleted, bool latestVersion)
+		{
+			return vault.Objects
+				.Where(o => o.Lookups.TryGetValue(propertyDef, out var ids) && ids.Any(id => id.Type == Info.ObjectType && id.ID == Info.ID) && (includeDeleted || !o.Deleted))
+				.Select(o => new ObjVerEx(vault, o))
+				.ToList();
+		}
+
 		public override string ToString() => $"({Info.ObjectType}-{Info.ID})";
 	}
 

@@ -38,24 +38,24 @@ namespace Fenleno.RestObjectTypeConnector.Tests
 			Assert.All(service.Requests, r => Assert.Equal("1", r.Query["size"]));
 		}
 
-		[Fact]
-		public void UrlVariablesComeFromVaultObjectsAndTheirLookups()
+		[Theory]
+		[InlineData("Direct")]
+		[InlineData("Indirect")]
+		public void UrlVariablesComeFromVaultObjectsAndTheirLookups(string direction)
 		{
-			var vault = new Vault
+			var customers = new[] { new ObjectVersion { ObjectType = 101, ID = 1, DisplayID = "C1" }, new ObjectVersion { ObjectType = 101, ID = 2, DisplayID = "C/2 x" } };
+			var projects = new[] { new ObjectVersion { ObjectType = 102, ID = 1, DisplayID = "P1" }, new ObjectVersion { ObjectType = 102, ID = 2, DisplayID = "P2" } };
+			for (var i = 0; i < 2; i++)
 			{
-				Guid = Guid.NewGuid().ToString("B"),
-				Objects = new List<ObjectVersion>
-				{
-					new ObjectVersion { ObjectType = 101, ID = 1, DisplayID = "C1" },
-					new ObjectVersion { ObjectType = 101, ID = 2, DisplayID = "C/2 x" },
-					new ObjectVersion { ObjectType = 102, ID = 1, DisplayID = "P1", Lookups = { [1001] = new List<ObjID> { new ObjID { Type = 101, ID = 1 } } } },
-					new ObjectVersion { ObjectType = 102, ID = 2, DisplayID = "P2", Lookups = { [1001] = new List<ObjID> { new ObjID { Type = 101, ID = 2 } } } }
-				}
-			};
+				var (child, parent) = direction == "Direct" ? (projects[i], customers[i]) : (customers[i], projects[i]);
+				child.Lookups[1001] = new List<ObjID> { new ObjID { Type = parent.ObjectType, ID = parent.ID } };
+			}
+			var vault = new Vault { Guid = Guid.NewGuid().ToString("B"), Objects = customers.Concat(projects).ToList() };
 			using var service = new TestService((request, response) => """[ { "id": "1" } ]""");
-			var connection = new Connector(vault).Open(Connector.Read(service.Url + "/customers/@customer/projects/@project/tasks", """
+			var connection = new Connector(vault).Open(Connector.Read(service.Url + "/customers/@customer/projects/@project/tasks", $$"""
 				"ChildrenSupport": true, "UrlVariables": [ { "VariableName": "customer", "ObjectType": { "ID": 101 } },
-				  { "VariableName": "project", "ObjectType": { "ID": 102 }, "ParentRelationshipProperty": { "ID": 1001 } } ]
+				  { "VariableName": "project", "ObjectType": { "ID": 102 }, "ParentRelationshipProperty": { "ID": 1001 },
+				  "ParentRelationshipDirection": "{{direction}}" } ]
 				"""), """
 				"ColumnDefinitions": [ { "Name": "id", "Type": "string" }, { "Name": "project", "Type": "string", "FromSource": "FromUrl" } ]
 				""");

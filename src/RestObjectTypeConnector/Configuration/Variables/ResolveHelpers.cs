@@ -22,8 +22,8 @@ namespace Fenleno.RestObjectTypeConnector.Configuration.Variables
         /// Relationship configuration:
         ///
         /// Obj(ID:1, OT:1) -> Basic connector obj.
-        /// Obj(ID:2, OT:2, Prop:1.value = 1) -> Directly related to obj ID:1.
-        /// Obj(ID:7, OT:5, Prop:3.value = 2) -> Indirectly related to obj ID:2.
+        /// Obj(ID:2, OT:2, Prop:1.value = 1, Prop:3.value = 7) -> Directly related to obj ID:1.
+        /// Obj(ID:7, OT:5) -> Indirectly related to obj ID:2, whose Prop:3 refers to it.
         ///
         /// UrlVariables settings:
         ///

@@ -45,7 +45,7 @@ namespace Fenleno.RestObjectTypeConnector.Configuration.Variables
                 case RelationshipDirection.Direct:
                     return objVerEx.GetDirectReferences(ParentRelationshipProperty.ID, false, true);
                 case RelationshipDirection.Indirect:
-                    return objVerEx.GetDirectReferences(ParentRelationshipProperty.ID, false, true);
+                    return objVerEx.GetIndirectReferences(ParentRelationshipProperty.ID, false, true);
                 default:
                     throw new ArgumentOutOfRangeException();
             }
