@@ -103,7 +103,7 @@ namespace Fenleno.RestObjectTypeConnector.Configuration
 		{
 			if (columnDefinition is not null)
 			{
-				return ColumnDefinitionsConfiguration?.ElementAtOrDefault(columnDefinition.Ordinal)?.NameIsPath ?? false;
+				return ColumnDefinitionsConfiguration?.Where(def => def is not null && def.IsValid() && def.Type is not null).ElementAtOrDefault(columnDefinition.Ordinal)?.NameIsPath ?? false;
 			}
 
 			return false;
