@@ -56,6 +56,7 @@ var columns = connection.GetAvailableColumns();
 if (command.FirstOrDefault() switch { "insert" => !connection.CanInsert(), "update" => !connection.CanUpdate(), "delete" => !connection.CanDelete(), _ => false })
 {
 	Console.WriteLine($"The configuration does not allow {command[0]}.");
+	connection.CloseConnection();
 	return 1;
 }
 switch (command.FirstOrDefault())
@@ -79,6 +80,7 @@ switch (command.FirstOrDefault())
 		break;
 	default:
 		Console.WriteLine("Commands: read [--since DATE] [--until DATE], insert NAME=VALUE..., update ID NAME=VALUE..., delete ID");
+		connection.CloseConnection();
 		return 2;
 }
 connection.CloseConnection();
