@@ -85,7 +85,7 @@ namespace Fenleno.RestObjectTypeConnector.Configuration
 					var ordinal = -1;
 					foreach (var def in ColumnDefinitionsConfiguration)
 					{
-						if (def is not null && def.IsValid() && def.Type is not null)
+						if (IsDefined(def))
 						{
 							yield return new ColumnDefinition
 							{
@@ -99,11 +99,13 @@ namespace Fenleno.RestObjectTypeConnector.Configuration
 			}
 		}
 
+		private static bool IsDefined(ColumnDefinitionConfiguration def) => def is not null && def.IsValid() && def.Type is not null;
+
 		public bool NameIsPath(ColumnDefinition columnDefinition)
 		{
 			if (columnDefinition is not null)
 			{
-				return ColumnDefinitionsConfiguration?.Where(def => def is not null && def.IsValid() && def.Type is not null).ElementAtOrDefault(columnDefinition.Ordinal)?.NameIsPath ?? false;
+				return ColumnDefinitionsConfiguration?.Where(IsDefined).ElementAtOrDefault(columnDefinition.Ordinal)?.NameIsPath ?? false;
 			}
 
 			return false;
