@@ -19,7 +19,7 @@ namespace Fenleno.RestDataProviders
     /// </summary>
     public class XmlHttpDataProvider : HttpDataProvider
     {
-        public XmlHttpDataProvider(DatProviderXmlFormatSettings xmlSettings, Logger logger, Vault vault, DataProviderEndpoints readEndpoints,
+        public XmlHttpDataProvider(DataProviderXmlFormatSettings xmlSettings, Logger logger, Vault vault, DataProviderEndpoints readEndpoints,
             DataProviderEndpoint insertEndpoint, DataProviderEndpoint updateEndpoint, DataProviderEndpoint deleteEndpoint,
             ICredentials basicCredentials, ApiKeyCredentials apiKeyCredentials = null, OAuth2Credentials oauth2Credentials = null,
             IEnumerable<string> trustedHosts = null, bool urlRemoveTrailingSlash = true)
@@ -28,7 +28,7 @@ namespace Fenleno.RestDataProviders
             XmlSettings = xmlSettings;
         }
 
-        protected DatProviderXmlFormatSettings XmlSettings { get; }
+        protected DataProviderXmlFormatSettings XmlSettings { get; }
 
         protected override string MediaType => "application/xml";
 

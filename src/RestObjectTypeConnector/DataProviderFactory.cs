@@ -12,7 +12,7 @@ namespace Fenleno.RestObjectTypeConnector
     public static class DataProviderFactory
     {
         public static DataProvider CreateDataProvider(this DataFormat dataFormat,
-            DatProviderXmlFormatSettings xmlSettings,
+            DataProviderXmlFormatSettings xmlSettings,
             Logger logger,
             Vault vault,
             DataProviderEndpoints readEndpoints,

@@ -41,7 +41,7 @@ namespace Fenleno.RestObjectTypeConnector
 			
 			DataProvider = DataProviderFactory.CreateDataProvider(
 				customConfiguration.DataFormat,
-				customConfiguration.XmlFormatSettings.ToDatProviderXmlFormatSettings(),
+				customConfiguration.XmlFormatSettings.ToDataProviderXmlFormatSettings(),
 				logger,
 				vault,
 				customConfiguration.ReadEndpoint?.Settings?.ToDataProviderEndpoints(vault),

@@ -123,7 +123,7 @@ namespace Fenleno.RestObjectTypeConnector.Configuration
 
     public class XmlFormatSettings
     {
-        public DatProviderXmlFormatSettings ToDatProviderXmlFormatSettings() => new DatProviderXmlFormatSettings(InsertRootNode, UpdateRootNode);
+        public DataProviderXmlFormatSettings ToDataProviderXmlFormatSettings() => new DataProviderXmlFormatSettings(InsertRootNode, UpdateRootNode);
 
         [DataMember(Order = 1, Name = "InsertRootNode")]
         [Security(ChangeBy = SecurityAttribute.UserLevel.ExternalRepositoryAdministrator)]

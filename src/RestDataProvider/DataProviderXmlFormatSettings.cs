@@ -1,8 +1,8 @@
 namespace Fenleno.RestDataProvider
 {
-    public class DatProviderXmlFormatSettings
+    public class DataProviderXmlFormatSettings
     {
-        public DatProviderXmlFormatSettings(string insertRootNode, string updateRootNode)
+        public DataProviderXmlFormatSettings(string insertRootNode, string updateRootNode)
         {
             InsertRootNode = insertRootNode;
             UpdateRootNode = updateRootNode;
