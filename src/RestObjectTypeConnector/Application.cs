@@ -16,7 +16,7 @@ namespace Fenleno.RestObjectTypeConnector
 
         public Application()
         {
-            ServicePointManager.SecurityProtocol |= (SecurityProtocolType)(0xC00 | 0x3000);
+            ServicePointManager.SecurityProtocol |= SecurityProtocolType.Tls12 | SecurityProtocolType.Tls13;
 
             Log.Logger = new LoggerConfiguration().MinimumLevel.Verbose()
                 .WriteTo.EventLog(EventLogSource,
