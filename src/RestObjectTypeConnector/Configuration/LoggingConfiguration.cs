@@ -86,7 +86,7 @@ namespace Fenleno.RestObjectTypeConnector.Configuration
     [DataContract]
     public class DashboardSink : Sink
     {
-        private const string NvsNamespace = "Fenleno.RestObjectTypeConnector.Logging";
+        private const string NvsNamespace = NvsNamespaces.Logging;
         private const string NvsKey = "DashboardUrl";
         private const string RedirectUrl = "https://go.vendor.example/seq";
 
