@@ -256,7 +256,7 @@ namespace Fenleno.RestObjectTypeConnector
 
 		private Dictionary<int, object> GetProperties(ResponseData item, bool includeArrayProperties = true)
 		{
-			var propeties = new Dictionary<int, object>();
+			var properties = new Dictionary<int, object>();
 			foreach (var c in GetAvailableColumns() ?? new List<ColumnDefinition>())
 			{
 				if (c == null || !includeArrayProperties && c.Type == ColumnType.TYPE_ARRAY)
@@ -268,17 +268,17 @@ namespace Fenleno.RestObjectTypeConnector
 				switch (source)
 				{
 				case ColumnDataSource.FromBody:
-					propeties[c.Ordinal] = ColumnParser?.GetColumnValue(item.Body, c, NameIsPath(c));
+					properties[c.Ordinal] = ColumnParser?.GetColumnValue(item.Body, c, NameIsPath(c));
 					break;
 				case ColumnDataSource.FromUrl:
-					propeties[c.Ordinal] = ColumnParser?.GetColumnValue(item.UrlVariables, c);
+					properties[c.Ordinal] = ColumnParser?.GetColumnValue(item.UrlVariables, c);
 					break;
 				default:
 					throw new ArgumentOutOfRangeException($"Column source {source} is unexpected value.");
 				}
 			}
 
-			return propeties;
+			return properties;
 		}
 
 		private void ValidateDataItemProperties(Dictionary<int, object> properties)

@@ -62,19 +62,19 @@ namespace Fenleno.RestObjectTypeConnector
                     .WriteToFile(Path.Combine(settings.Folder(objTypeDeclaration?.DisplayName) ?? ".", "verbose"), "log.txt",
                         outputTemplate: "{Timestamp:yyyy-MM-dd HH:mm:ss.fff zzz} [{Level:u3}] {Vault} {DisplayName} {Message:lj}{NewLine}",
                         restrictedToMinimumLevel: LogEventLevel.Verbose, maxSizeMb: settings.LogFileSizeLimitMegaBytes,
-                        retentionDays: retentionPolicy.Verbose >= 1 ? retentionPolicy.Verbose : (int?)null)
+                        retainedFileCount: retentionPolicy.Verbose >= 1 ? retentionPolicy.Verbose : (int?)null)
                     .WriteToFile(Path.Combine(settings.Folder(objTypeDeclaration?.DisplayName) ?? ".", "debug"), "log.txt",
                         outputTemplate: "{Timestamp:yyyy-MM-dd HH:mm:ss.fff zzz} [{Level:u3}] {Vault} {DisplayName} {Message:lj}{NewLine}",
                         restrictedToMinimumLevel: LogEventLevel.Debug, maxSizeMb: settings.LogFileSizeLimitMegaBytes,
-                        retentionDays: retentionPolicy.Debug >= 1 ? retentionPolicy.Debug : (int?)null)
+                        retainedFileCount: retentionPolicy.Debug >= 1 ? retentionPolicy.Debug : (int?)null)
                     .WriteToFile(Path.Combine(settings.Folder(objTypeDeclaration?.DisplayName) ?? ".", "info"), "log.txt",
                         outputTemplate: "{Timestamp:yyyy-MM-dd HH:mm:ss.fff zzz} [{Level:u3}] {Vault} {DisplayName} {Message:lj}{NewLine}",
                         restrictedToMinimumLevel: LogEventLevel.Information, maxSizeMb: settings.LogFileSizeLimitMegaBytes,
-                        retentionDays: retentionPolicy.Information >= 1 ? retentionPolicy.Information : (int?)null)
+                        retainedFileCount: retentionPolicy.Information >= 1 ? retentionPolicy.Information : (int?)null)
                     .WriteToFile(Path.Combine(settings.Folder(objTypeDeclaration?.DisplayName) ?? ".", "warning"), "log.txt",
                         outputTemplate: "{Timestamp:yyyy-MM-dd HH:mm:ss.fff zzz} [{Level:u3}] {Vault} {DisplayName} {Message:lj}{NewLine}{Exception}",
                         restrictedToMinimumLevel: LogEventLevel.Warning, maxSizeMb: settings.LogFileSizeLimitMegaBytes,
-                        retentionDays: retentionPolicy.Error >= 1 ? retentionPolicy.Error : (int?)null);
+                        retainedFileCount: retentionPolicy.Error >= 1 ? retentionPolicy.Error : (int?)null);
             }
             catch (Exception ex)
             {
@@ -104,7 +104,7 @@ namespace Fenleno.RestObjectTypeConnector
         }
         private static LoggerConfiguration WriteToFile(
             this LoggerConfiguration c, string folder, string file, string outputTemplate,
-            LogEventLevel restrictedToMinimumLevel, int maxSizeMb, int? retentionDays = null)
+            LogEventLevel restrictedToMinimumLevel, int maxSizeMb, int? retainedFileCount = null)
         {
             if (c == null || string.IsNullOrWhiteSpace(folder) || string.IsNullOrWhiteSpace(file))
             {
@@ -122,7 +122,7 @@ namespace Fenleno.RestObjectTypeConnector
                     shared: true,
                     rollingInterval: RollingInterval.Day,
                     rollOnFileSizeLimit: true,
-                    retainedFileCountLimit: retentionDays);
+                    retainedFileCountLimit: retainedFileCount);
         }
     }
 }

@@ -29,7 +29,7 @@ namespace Fenleno.RestObjectTypeConnector.Configuration.OAuth
         public OAuth2Credentials ToDataProviderCredentials()
         {
             // Get response settings
-            var authorizationHeaderSettings = AuthorizationResponse ?? new AuthorizationResponseSettings();
+            var authorizationResponseSettings = AuthorizationResponse ?? new AuthorizationResponseSettings();
 
             // Get generated token settings
             var generatedAuthorizationHeader = GeneratedOAuthToken ?? new GeneratedOAuthTokenSettings();
@@ -44,13 +44,13 @@ namespace Fenleno.RestObjectTypeConnector.Configuration.OAuth
                     AuthorizationRequest.Scope,
                     (ClientId:AuthorizationRequest.ClientId, ClientSecret:AuthorizationRequest.ClientSecret),
                     (Username: AuthorizationRequest.Username, Password: AuthorizationRequest.Password),
-                    (AccessTokenResponseField: authorizationHeaderSettings.AccessTokenResponseField,
-                     ExpiresField: authorizationHeaderSettings.ExpiresResponseField,
-                        RefreshTokenField: authorizationHeaderSettings.RefreshTokenResponseField),
+                    (AccessTokenResponseField: authorizationResponseSettings.AccessTokenResponseField,
+                     ExpiresField: authorizationResponseSettings.ExpiresResponseField,
+                        RefreshTokenField: authorizationResponseSettings.RefreshTokenResponseField),
                     (AccessTokenHeader: generatedAuthorizationHeader.AccessTokenHeader,
                      AccessTokenPrefix: generatedAuthorizationHeader.AccessTokenPrefix), 
                     AuthorizationRequest.CredentialsLocation.Convert(), 
-                    authorizationHeaderSettings.UseRefreshTokens));
+                    authorizationResponseSettings.UseRefreshTokens));
         }
     }
 }
